@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Threading;
 using RennoFen.Retail.EScale.JianYu;
 using Xunit;
 
@@ -76,7 +77,7 @@ namespace RennoFen.Retail.EScale.Tests
             Assert.True(_scale.Close(ref _message));
             Assert.Equal("秤体连接关闭成功", _message);
             _readings.Clear();
-            Assert.False(System.Threading.SpinWait.SpinUntil(() => _readings.Count > 0, 500));
+            Assert.False(SpinWait.SpinUntil(() => _readings.Count > 0, 500));
         }
 
         [Fact]
