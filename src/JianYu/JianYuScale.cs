@@ -59,7 +59,16 @@ namespace RennoFen.Retail.EScale.JianYu
         private void ScaleCOM_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
 
-            var receiveString = ((SerialPort)sender).ReadLine();
+            var receiveString = string.Empty;
+            try
+            {
+                receiveString = ((SerialPort)sender).ReadLine();
+            }
+            catch (Exception)
+            {
+                // 读取中串口被关闭等读取失败时，丢弃本次数据
+                return;
+            }
             var splitArray = receiveString.Split(new char[] { ',' });
             if (splitArray.Length != 4)
             {
