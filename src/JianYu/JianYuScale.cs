@@ -59,7 +59,7 @@ namespace RennoFen.Retail.EScale.JianYu
         private void ScaleCOM_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
 
-            var receiveString = string.Empty;
+            string receiveString;
             try
             {
                 receiveString = ((SerialPort)sender).ReadLine();

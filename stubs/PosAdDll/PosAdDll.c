@@ -1,6 +1,7 @@
 /* Stand-in for Mettler Toledo's PosAdDll.dll and its device (the iSmart scale, its label printer
    and cash drawer): the weight on the platform (kg) is read from ./PosAdDll.weight, and what the
    printer and the drawer do is appended to ./PosAdDll.out. */
+#include <math.h>
 #include <stdio.h>
 #include <string.h>
 
@@ -72,7 +73,7 @@ int read_standard_stdcall(unsigned char *buf)
 int send_zero_stdcall(void)
 {
     double weight = gross();
-    if (weight - zero_point > 0.02 * CAPACITY || zero_point - weight > 0.02 * CAPACITY)
+    if (fabs(weight - zero_point) > 0.02 * CAPACITY)
         return 1;
     zero_point = weight;
     return HS_OK;
