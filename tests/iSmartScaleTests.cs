@@ -42,6 +42,8 @@ namespace RennoFen.Retail.EScale.Tests
         {
             Put("1.25");
             Assert.True(_readings.WaitFor(1.25m, "重量稳定", 0, "无皮重", "非零位", "称重正常"));
+            Put("20");
+            Assert.True(_readings.WaitFor(0, "过载", 0, string.Empty, string.Empty, "称重异常"));
             Put("0");
             Assert.True(_readings.WaitFor(0, "重量稳定", 0, "无皮重", "零位", "称重正常"));
         }

@@ -53,18 +53,21 @@ namespace RennoFen.Retail.EScale.MettlerToledo
             {
                 weightState = "欠载";
                 weighResult = "称重异常";
+                _scaleWeightCallbackAction(currWeight, weightState, tareWeight, isTare, isZero, weighResult);
                 return;
             }
             if (iReturnCode == -2)
             {
                 weightState = "过载";
                 weighResult = "称重异常";
+                _scaleWeightCallbackAction(currWeight, weightState, tareWeight, isTare, isZero, weighResult);
                 return;
             }
             if (iReturnCode == HS_ERROR)
             {
                 weightState = "失败";
                 weighResult = "称重异常";
+                _scaleWeightCallbackAction(currWeight, weightState, tareWeight, isTare, isZero, weighResult);
                 return;
             }
             if (iReturnCode == HS_OK)
