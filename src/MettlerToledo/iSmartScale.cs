@@ -243,7 +243,7 @@ namespace RennoFen.Retail.EScale.MettlerToledo
             {
                 if (ScaleWeightTimer != null)
                 {
-                    ScaleWeightTimer.Change(-1, 50); //直接设置为停止用Dispose有问题
+                    ScaleWeightTimer.Change(System.Threading.Timeout.Infinite, 50); //直接设置为停止用Dispose有问题
                     ScaleWeightTimer.Dispose();
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
